@@ -51,7 +51,7 @@ public sealed class ScriptWatch
     /// The answer is read only while a probe is pending and is ignored at other times; because
     /// _nextProbeAt starts at 0, the first call with a non-negative now probes at once.
     /// </summary>
-    public PageCall Step(long now, string answer)
+    public PageCall Step(long now, string? answer)
     {
         if (_isAwaitingAnswer)
             return Settle(now, answer);
