@@ -19,8 +19,6 @@ namespace BepInEx
         public string GUID { get; } = guid;
 
         public string Name { get; } = name;
-
-        public string Version { get; } = version;
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -102,14 +100,15 @@ namespace BepInEx.Configuration
         /// <summary>The entry under section and key, with the file's value, or the default where the file has none.</summary>
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription? description = null)
         {
-            if (_entries.TryGetValue($"{section}.{key}", out ConfigEntryBase? bound))
+            string id = $"{section}.{key}";
+            if (_entries.TryGetValue(id, out ConfigEntryBase? bound))
                 return (ConfigEntry<T>)bound;
 
             string? text = Read(section, key);
             var entry = new ConfigEntry<T>(text is null
                 ? defaultValue
                 : (T)Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture));
-            _entries.Add($"{section}.{key}", entry);
+            _entries.Add(id, entry);
             return entry;
         }
 
