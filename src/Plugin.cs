@@ -9,7 +9,6 @@ using BepInEx.Configuration;
 using BepInEx.Unity.IL2CPP;
 using HarmonyLib;
 using QuickActions.Adapters;
-using QuickActions.Core;
 using System;
 using System.IO;
 

@@ -4,7 +4,6 @@
  * to a single guarded call when the Toolkit's API is missing. Logging goes through a lazily
  * created source, so nothing is created until a warning or error occurs.
  */
-using BepInEx.Bootstrap;
 using BepInEx.Configuration;
 using BepInEx.Unity.IL2CPP;
 using BepInEx.Logging;

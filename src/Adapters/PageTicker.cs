@@ -3,7 +3,6 @@
  * WebPage each frame and reporting an exception once instead of letting it escape.
  */
 using System;
-using QuickActions.Core;
 using UnityEngine;
 
 namespace QuickActions.Adapters;

@@ -6,7 +6,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using BepInEx.Logging;
 using QuickActions.Core;

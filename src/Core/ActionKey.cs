@@ -2,8 +2,6 @@
  * Builds the key ChipSelection uses to show each action once; as a record struct, two keys match
  * only when every field matches, with names compared as exact, case-sensitive strings.
  */
-using System;
-
 namespace QuickActions.Core;
 
 /// <summary>
